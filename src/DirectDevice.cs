@@ -465,13 +465,14 @@ namespace Retail.Device
         {
             try
             {
-                // Opens for read as a test only; the handle is never kept or closed here, and with
-                // no sharing allowed it can block the open made later in the writer thread.
+                // Opens for read as a test only; the handle is closed again, since with no sharing
+                // allowed it would block the open made later in the writer thread.
                 var sFile = WinAPI.CreateFile(m_PortName, 0x80000000u, 0u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
 
                 if (sFile.IsClosed || sFile.IsInvalid)
                     return false;
 
+                sFile.Close();
                 return true;
             }
             catch

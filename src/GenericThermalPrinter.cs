@@ -265,9 +265,10 @@ namespace Retail.Device
                                     // code set selector of two characters before the data, making
                                     // the data two characters longer.
                                     int code = obj.BarcodeType == "Code93" ? 72 : 73;
+                                    string data = obj.NormalString;
                                     if (code == 73)
                                     {
-                                        obj.NormalString = Command(123) + Command((int)66) + obj.NormalString;
+                                        data = Command(123) + Command((int)66) + data;
                                     }
 
                                     int position = obj.Position == ThermalPrinterObject.LinePosition.Above ? 1 : (obj.Position == ThermalPrinterObject.LinePosition.Below ? 2 : 0);
@@ -278,9 +279,8 @@ namespace Retail.Device
                                     bwriter.Write(string.Format("{0}w{1}", Command((int)29), Command(2)));
                                     bwriter.Write(string.Format("{0}H{1}", Command((int)29), Command(position)));
                                     // The length byte is taken after the selector is added, so
-                                    // "12345" is sent with length 7. The selector is prepended to
-                                    // the queued object itself, so a second copy gets it twice.
-                                    bwriter.Write(string.Format("{0}k{1}{2}{3}", Command((int)29), Command(code), Command(obj.NormalString.Length), obj.NormalString));
+                                    // "12345" is sent with length 7.
+                                    bwriter.Write(string.Format("{0}k{1}{2}{3}", Command((int)29), Command(code), Command(data.Length), data));
                                     // ESC @ resets the printer after each barcode so its alignment
                                     // and settings do not reach later lines.
                                     bwriter.Write(string.Format("{0}@", m_Command));
@@ -650,7 +650,9 @@ namespace Retail.Device
             {
                 CheckState();
                 string cutcmd = string.Format("{0}V{1}", Command(29), Command(1));
+                DirectOpen();
                 DirectWrite(cutcmd);
+                DirectClose();
             }
             catch { throw; }
         }
@@ -679,7 +681,9 @@ namespace Retail.Device
                 // Always sends the same drawer pulse on pin 0 with the on and off times 5 and 10;
                 // the command argument goes unused.
                 string command_drawer = string.Format("{0}p{1}{2}{3}", m_Command, Command(0), Command(5), Command(10));
+                DirectOpen();
                 DirectWrite(command_drawer);
+                DirectClose();
             }
             catch { throw; }
         }

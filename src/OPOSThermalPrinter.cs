@@ -266,6 +266,13 @@ namespace Retail.Device
 
         private void PrintStart(Image image)
         {
+            try
+            {
+                m_OPOSDevice.PrintMemoryBitmap(PrinterStation.Receipt, new Bitmap(image), -11, -2);
+                m_OPOSDevice.PrintNormal(PrinterStation.Receipt, "\r\n\r\n\r\n\r\n\r\n");
+                CutPaper();
+            }
+            catch { throw; }
         }
 
         /// <summary>

@@ -583,7 +583,9 @@ namespace Retail.Device
 
                 string cutpaper = string.Format("{0}V{1}", this.Command(29), this.Command(1));
 
+                DirectOpen();
                 DirectWrite(cutpaper);
+                DirectClose();
             }
             catch (Exception)
             {
@@ -617,7 +619,9 @@ namespace Retail.Device
                 // ms units.
                 string cashdrawer = string.Format("{0}p{1}{2}{3}", m_Command, this.Command(0), this.Command(5), this.Command(10));
 
+                DirectOpen();
                 DirectWrite(cashdrawer);
+                DirectClose();
             }
             catch (Exception)
             {

@@ -1,0 +1,28 @@
+// Stand-in for POS for .NET (Microsoft.PointOfService) and its simulated devices, written for
+// this project: only the members Retail.Device calls. What a real device would show goes to
+// standard output.
+
+namespace Microsoft.PointOfService
+{
+    /// <summary>
+    /// One installed device: its type, logical name and service object name.
+    /// </summary>
+    public class DeviceInfo
+    {
+        internal DeviceInfo(string type, string logicalName, PosCommon device)
+        {
+            Type = type;
+            LogicalName = logicalName;
+            ServiceObjectName = "Simulated " + type;
+            Device = device;
+        }
+
+        public string Type { get; private set; }
+
+        public string LogicalName { get; private set; }
+
+        public string ServiceObjectName { get; private set; }
+
+        internal PosCommon Device { get; private set; }
+    }
+}
