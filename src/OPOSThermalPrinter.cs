@@ -268,7 +268,8 @@ namespace Retail.Device
         {
             try
             {
-                m_OPOSDevice.PrintMemoryBitmap(PrinterStation.Receipt, new Bitmap(image), -11, -2);
+                using (Bitmap bitmap = new Bitmap(image))
+                    m_OPOSDevice.PrintMemoryBitmap(PrinterStation.Receipt, bitmap, -11, -2);
                 m_OPOSDevice.PrintNormal(PrinterStation.Receipt, "\r\n\r\n\r\n\r\n\r\n");
                 CutPaper();
             }
