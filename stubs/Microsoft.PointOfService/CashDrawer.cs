@@ -7,13 +7,31 @@ namespace Microsoft.PointOfService
 {
     public class CashDrawer : PosCommon
     {
-        public bool DrawerOpened { get; private set; }
+        private bool m_DrawerOpened;
+
+        public bool DrawerOpened
+        {
+            get { return Drawer.m_DrawerOpened; }
+        }
 
         public void OpenDrawer()
         {
             CheckEnabled();
-            DrawerOpened = true;
+            Drawer.m_DrawerOpened = true;
             Console.WriteLine("[drawer opened]");
+        }
+
+        /// <summary>
+        /// The physical side: the drawer pushed shut by hand.
+        /// </summary>
+        public void PushShut()
+        {
+            Drawer.m_DrawerOpened = false;
+        }
+
+        private CashDrawer Drawer
+        {
+            get { return (CashDrawer)Hardware; }
         }
     }
 }

@@ -23,6 +23,9 @@ namespace Microsoft.PointOfService
 
         public string ServiceObjectName { get; private set; }
 
+        /// <summary>
+        /// The simulated device itself, which holds what is physical; it is never handed out.
+        /// </summary>
         internal PosCommon Device { get; private set; }
     }
 }

@@ -14,12 +14,12 @@ namespace Microsoft.PointOfService
 
         public int Rows
         {
-            get { return m_Cells.Length; }
+            get { return Cells.Length; }
         }
 
         public int Columns
         {
-            get { return m_Cells[0].Length; }
+            get { return Cells[0].Length; }
         }
 
         public DisplayCursors CapCursorType
@@ -33,14 +33,14 @@ namespace Microsoft.PointOfService
         {
             CheckEnabled();
             for (int i = 0; i < data.Length && column + i < Columns; i++)
-                m_Cells[row][column + i] = data[i];
+                Cells[row][column + i] = data[i];
             Show();
         }
 
         public void ClearText()
         {
             CheckEnabled();
-            foreach (char[] row in m_Cells)
+            foreach (char[] row in Cells)
                 for (int i = 0; i < row.Length; i++)
                     row[i] = ' ';
             Show();
@@ -52,9 +52,17 @@ namespace Microsoft.PointOfService
             Show();
         }
 
+        /// <summary>
+        /// The display's cells, which all instances show on.
+        /// </summary>
+        private char[][] Cells
+        {
+            get { return ((LineDisplay)Hardware).m_Cells; }
+        }
+
         private void Show()
         {
-            foreach (char[] row in m_Cells)
+            foreach (char[] row in Cells)
                 Console.WriteLine("[" + new string(row) + "]");
         }
     }

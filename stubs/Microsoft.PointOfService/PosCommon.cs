@@ -2,6 +2,7 @@
 // this project: only the members Retail.Device calls. What a real device would show goes to
 // standard output.
 using System;
+using System.Collections.Generic;
 
 namespace Microsoft.PointOfService
 {
@@ -11,6 +12,20 @@ namespace Microsoft.PointOfService
     public abstract class PosCommon
     {
         private bool m_DeviceEnabled;
+        private readonly List<PosCommon> m_OpenInstances = new List<PosCommon>();
+
+        /// <summary>
+        /// The simulated device behind the DeviceInfo, shared by all its instances.
+        /// </summary>
+        internal PosCommon Hardware { get; set; }
+
+        /// <summary>
+        /// The instances of this device that are open now.
+        /// </summary>
+        protected IEnumerable<PosCommon> OpenInstances
+        {
+            get { return Hardware.m_OpenInstances.ToArray(); }
+        }
 
         public ControlState State { get; private set; }
 
@@ -30,6 +45,8 @@ namespace Microsoft.PointOfService
         public void Open()
         {
             State = ControlState.Idle;
+            if (false == Hardware.m_OpenInstances.Contains(this))
+                Hardware.m_OpenInstances.Add(this);
         }
 
         public void Claim(int timeout)
@@ -49,6 +66,7 @@ namespace Microsoft.PointOfService
         {
             Release();
             State = ControlState.Closed;
+            Hardware.m_OpenInstances.Remove(this);
         }
 
         protected void CheckEnabled()

@@ -1,6 +1,7 @@
 // Stand-in for POS for .NET (Microsoft.PointOfService) and its simulated devices, written for
 // this project: only the members Retail.Device calls. What a real device would show goes to
 // standard output.
+using System;
 using System.Linq;
 
 namespace Microsoft.PointOfService
@@ -33,11 +34,14 @@ namespace Microsoft.PointOfService
         }
 
         /// <summary>
-        /// Each device is one piece of hardware, so the same object comes back every time.
+        /// A new instance on each call, with its own open, claim and enable; every instance of a
+        /// device shares the one simulated device behind its DeviceInfo.
         /// </summary>
         public PosCommon CreateInstance(DeviceInfo info)
         {
-            return info.Device;
+            PosCommon instance = (PosCommon)Activator.CreateInstance(info.Device.GetType());
+            instance.Hardware = info.Device;
+            return instance;
         }
     }
 }

@@ -7,12 +7,17 @@ namespace Microsoft.PointOfService
 {
     public class Scale : PosCommon
     {
+        private decimal m_PlatterWeight;
         private decimal m_Zero;
 
         /// <summary>
         /// The physical side: what lies on the platter.
         /// </summary>
-        public decimal PlatterWeight { get; set; }
+        public decimal PlatterWeight
+        {
+            get { return Platter.m_PlatterWeight; }
+            set { Platter.m_PlatterWeight = value; }
+        }
 
         public bool CapDisplayText
         {
@@ -33,13 +38,18 @@ namespace Microsoft.PointOfService
         public decimal ReadWeight(int timeout)
         {
             CheckEnabled();
-            return PlatterWeight - m_Zero;
+            return Platter.m_PlatterWeight - Platter.m_Zero;
         }
 
         public void ZeroScale()
         {
             CheckEnabled();
-            m_Zero = PlatterWeight;
+            Platter.m_Zero = Platter.m_PlatterWeight;
+        }
+
+        private Scale Platter
+        {
+            get { return (Scale)Hardware; }
         }
     }
 }

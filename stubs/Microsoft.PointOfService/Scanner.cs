@@ -19,10 +19,17 @@ namespace Microsoft.PointOfService
         public BarCodeSymbology ScanDataType { get; private set; }
 
         /// <summary>
-        /// The physical side: a label held in front of the scanner. It is read only while the
-        /// device is enabled and data events are enabled, which the event then turns off.
+        /// The physical side: a label held in front of the scanner. Each open instance reads it
+        /// only while it is enabled and its data events are enabled, which the event then turns
+        /// off.
         /// </summary>
         public void PresentLabel(string label, BarCodeSymbology type)
+        {
+            foreach (Scanner scanner in OpenInstances)
+                scanner.Read(label, type);
+        }
+
+        private void Read(string label, BarCodeSymbology type)
         {
             if (false == DeviceEnabled || false == DataEventEnabled)
                 return;

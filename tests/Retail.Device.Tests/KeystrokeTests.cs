@@ -45,11 +45,13 @@ namespace Retail.Device.Tests
         }
 
         [Fact]
-        public void OPOSScannerTypesTheLabel()
+        public void OPOSScannerTypesTheLabelOnceAfterReopening()
         {
             var device = (Scanner)Simulated.Device("Scanner", "Scanner1");
             using (var scanner = new OPOSScanner("Scanner1"))
             {
+                scanner.Open();
+                scanner.Close();
                 scanner.Open();
                 Assert.Equal("4901234567894", Typed(() => device.PresentLabel("4901234567894", BarCodeSymbology.EanJan13)));
             }

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.PointOfService;
 using Xunit;
 
 namespace Retail.Device.Tests
@@ -6,14 +7,17 @@ namespace Retail.Device.Tests
     public class OPOSCashDrawerTests
     {
         [Fact]
-        public void CashDrawerOpenOpensTheDrawer()
+        public void CashDrawerOpenOpensTheDrawerUntilItIsPushedShut()
         {
+            var device = (CashDrawer)Simulated.Device("CashDrawer", "CashDrawer1");
             using (var drawer = new OPOSCashDrawer("CashDrawer1"))
             {
                 drawer.Open();
                 Assert.False(drawer.DrawerOpened);
                 Assert.Contains("[drawer opened]", Simulated.Output(drawer.CashDrawerOpen));
                 Assert.True(drawer.DrawerOpened);
+                device.PushShut();
+                Assert.False(drawer.DrawerOpened);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Reflection;
 using Microsoft.PointOfService;
 using Xunit;
 
@@ -45,10 +46,11 @@ namespace Retail.Device.Tests
         [Fact]
         public void CashDrawLogoAndEncodingReachThePrinter()
         {
-            var device = (PosPrinter)Simulated.Device("PosPrinter", "PosPrinter1");
             using (var printer = new OPOSThermalPrinter("PosPrinter1"))
             {
                 printer.Open();
+                var device = (PosPrinter)typeof(OPOSThermalPrinter)
+                    .GetField("m_OPOSDevice", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(printer);
                 Assert.Equal("[DirectIO 100 0 open]\n", Simulated.Output(() => printer.CashDraw("open")));
 
                 printer.SetLogoImage(2, "logo.bmp");

@@ -11,7 +11,7 @@ namespace Retail.Device.Tests
     internal static class Simulated
     {
         /// <summary>
-        /// The simulated device behind a logical name, for its physical side.
+        /// A new instance of the simulated device behind a logical name, to reach its physical side.
         /// </summary>
         public static PosCommon Device(string type, string logicalName)
         {
