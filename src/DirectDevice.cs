@@ -72,13 +72,14 @@ namespace Retail.Device
         protected SerialPort SerialPort { get; private set; }
 
         private byte[] m_ParallelSendBytes;
+        private Exception m_ParallelWriteError;
 
         public DirectDevice()
         { }
 
         /// <summary>
-        /// Text settings come from configuration. Stop bits and parity fall back to None for any
-        /// value not listed, and parity is matched case-insensitively, so "even" works.
+        /// Text settings come from configuration. Stop bits fall back to One and parity to None for
+        /// any value not listed, and parity is matched case-insensitively, so "even" works.
         /// </summary>
         protected void SetDeviceInfo(string portname, string baudrate, string databits, string stopbits, string parity, string deviceName)
         {
@@ -101,7 +102,7 @@ namespace Retail.Device
                         m_StopBits = StopBits.Two;
                         break;
                     default:
-                        m_StopBits = StopBits.None;
+                        m_StopBits = StopBits.One;
                         break;
                 }
 
@@ -123,10 +124,7 @@ namespace Retail.Device
                         m_Parity = Parity.None;
                         break;
                 }
-                // IsSerial is only ever set to true here and is never reset, so calling this again
-                // with a non-COM port leaves the earlier serial setting in place.
-                if (m_PortName.ToUpper().IndexOf("COM") == 0)
-                    IsSerial = true;
+                IsSerial = m_PortName.ToUpper().IndexOf("COM") == 0;
 
                 // USB must be matched by the whole name "USB", unlike COM, which only needs to be
                 // a prefix.
@@ -153,8 +151,7 @@ namespace Retail.Device
                 m_Parity = parity;
                 m_DeviceName = deviceName.Trim();
 
-                if (m_PortName.ToUpper().IndexOf("COM") == 0)
-                    IsSerial = true;
+                IsSerial = m_PortName.ToUpper().IndexOf("COM") == 0;
 
                 IsUSB = m_PortName.Equals("USB", StringComparison.OrdinalIgnoreCase);
             }
@@ -177,12 +174,12 @@ namespace Retail.Device
                 if (IsUSB)
                 {
                     // Installed printers are only listed while the spooler service runs, so it is
-                    // started first. Start does not wait for the service, so the lookup may still
-                    // run before the spooler is ready.
+                    // started first, and waited for up to 10 seconds, since Start does not wait.
                     var service = new ServiceController("Spooler");
                     if (service.Status != ServiceControllerStatus.Running)
                     {
                         service.Start();
+                        service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
                     }
                     // For USB, opening only means the printer name exists; no handle is kept. The
                     // name must match an installed printer exactly, case included.
@@ -262,9 +259,12 @@ namespace Retail.Device
 
             Marshal.Copy(bytesToPrint, 0, pBytes, bytesToPrint.Length);
 
-            SendBytesToPrinter(m_DeviceName, pBytes, dwCount);
+            bool sent = SendBytesToPrinter(m_DeviceName, pBytes, dwCount);
 
             Marshal.FreeHGlobal(pBytes);
+
+            if (false == sent)
+                throw new Exception("Printer Write Error!");
         }
 
         private void USBWrite(Image image)
@@ -492,6 +492,7 @@ namespace Retail.Device
             try
             {
                 m_ParallelSendBytes = sendbytes;
+                m_ParallelWriteError = null;
 
                 // The write runs on its own thread because a parallel-port write can block with no
                 // timeout.
@@ -506,14 +507,14 @@ namespace Retail.Device
                 {
                     Thread.Sleep(100);
 
-                    if (ThreadState.Stopped == pthread.ThreadState)
+                    if (false == pthread.IsAlive)
                         break;
 
                     iCount++;
                 }
                 while (iCount <= 100);
 
-                if (ThreadState.Stopped != pthread.ThreadState)
+                if (pthread.IsAlive)
                 {
                     // Aborting does not reliably free a thread stuck in a native write, so the
                     // port handle may stay open afterwards.
@@ -521,13 +522,16 @@ namespace Retail.Device
                     pthread = null;
                     throw new Exception("Printer Write Error!");
                 }
+
+                if (null != m_ParallelWriteError)
+                    throw new Exception("Printer Write Error!", m_ParallelWriteError);
             }
             catch { throw; }
         }
 
         /// <summary>
-        /// Every failure, including an invalid handle, ends the thread without an error, so
-        /// LPTWrite cannot tell a failed write from a successful one.
+        /// Every failure, including an invalid handle, ends the thread and is kept for LPTWrite to
+        /// throw.
         /// </summary>
         private void ParallelPortWriteThread()
         {
@@ -535,7 +539,7 @@ namespace Retail.Device
             {
                 var safeHandle = WinAPI.CreateFile(m_PortName, 0x40000000u, 0u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
                 if (safeHandle.IsInvalid)
-                    return;
+                    throw new IOException("Printer Write Error!");
 
                 using (FileStream fsm = new FileStream(safeHandle, FileAccess.Write))
                 {
@@ -547,8 +551,8 @@ namespace Retail.Device
                     safeHandle.Close();
 
             }
-            catch
-            { }
+            catch (Exception ex)
+            { m_ParallelWriteError = ex; }
         }
         #endregion
     }

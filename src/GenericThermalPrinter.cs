@@ -248,7 +248,8 @@ namespace Retail.Device
 
                 using (MemoryStream mstream = new MemoryStream())
                 {
-                    using (BinaryWriter bwriter = new BinaryWriter(mstream))
+                    // Latin-1 writes each char code 0 to 255 as that one byte.
+                    using (BinaryWriter bwriter = new BinaryWriter(mstream, Encoding.GetEncoding(28591)))
                     {
                         foreach (ThermalPrinterObject obj in m_PrinterObjectList)
                         {
@@ -256,8 +257,8 @@ namespace Retail.Device
                             {
                                 case ThermalPrinterObject.LineType.Normal:
                                     // Text goes through m_Encoding, while command strings below
-                                    // are written by BinaryWriter.Write(string), which prefixes
-                                    // each with its length.
+                                    // are written as char arrays, since BinaryWriter.Write(string)
+                                    // would prefix each with its length.
                                     bwriter.Write(m_Encoding.GetBytes(obj.NormalString));
                                     break;
                                 case ThermalPrinterObject.LineType.Barcode:
@@ -274,32 +275,35 @@ namespace Retail.Device
                                     int position = obj.Position == ThermalPrinterObject.LinePosition.Above ? 1 : (obj.Position == ThermalPrinterObject.LinePosition.Below ? 2 : 0);
                                     int align = obj.Align.ToString().ToUpper() == "CENTER" ? 1 : (obj.Align.ToString().ToUpper() == "RIGHT" ? 2 : 0);
 
-                                    bwriter.Write(string.Format("{0}a{1}", m_Command, Command(align)));
-                                    bwriter.Write(string.Format("{0}h{1}", Command((int)29), Command((int)obj.Height)));
-                                    bwriter.Write(string.Format("{0}w{1}", Command((int)29), Command(2)));
-                                    bwriter.Write(string.Format("{0}H{1}", Command((int)29), Command(position)));
+                                    bwriter.Write(string.Format("{0}a{1}", m_Command, Command(align)).ToCharArray());
+                                    bwriter.Write(string.Format("{0}h{1}", Command((int)29), Command((int)obj.Height)).ToCharArray());
+                                    bwriter.Write(string.Format("{0}w{1}", Command((int)29), Command(2)).ToCharArray());
+                                    bwriter.Write(string.Format("{0}H{1}", Command((int)29), Command(position)).ToCharArray());
                                     // The length byte is taken after the selector is added, so
                                     // "12345" is sent with length 7.
-                                    bwriter.Write(string.Format("{0}k{1}{2}{3}", Command((int)29), Command(code), Command(data.Length), data));
+                                    bwriter.Write(string.Format("{0}k{1}{2}{3}", Command((int)29), Command(code), Command(data.Length), data).ToCharArray());
                                     // ESC @ resets the printer after each barcode so its alignment
                                     // and settings do not reach later lines.
-                                    bwriter.Write(string.Format("{0}@", m_Command));
+                                    bwriter.Write(string.Format("{0}@", m_Command).ToCharArray());
                                     break;
                                 case ThermalPrinterObject.LineType.Image:
                                     WriteImageAlign(bwriter, obj.NormalString);
                                     bwriter.Write(ImageCommand(obj.ImageString));
-                                    bwriter.Write(string.Format("{0}@", m_Command));
+                                    bwriter.Write(string.Format("{0}@", m_Command).ToCharArray());
                                     break;
                                 case ThermalPrinterObject.LineType.Logo:
-                                    bwriter.Write(obj.NormalString);
-                                    bwriter.Write(obj.ImageString);
+                                    // The LocationNormal that Add appended is sent after the logo,
+                                    // so the logo keeps the caller's alignment.
+                                    bwriter.Write(obj.NormalString.Remove(obj.NormalString.Length - LocationNormal.Length).ToCharArray());
+                                    bwriter.Write(obj.ImageString.ToCharArray());
+                                    bwriter.Write(LocationNormal.ToCharArray());
                                     break;
                             }
                         }
                         // Feeds 5 lines before the GS V cut so the last printed line clears the
                         // cutter.
-                        bwriter.Write(string.Format("{0}d{1}", m_Command, Command(5)));
-                        bwriter.Write(string.Format("{0}V{1}", Command((int)29), Command(1)));
+                        bwriter.Write(string.Format("{0}d{1}", m_Command, Command(5)).ToCharArray());
+                        bwriter.Write(string.Format("{0}V{1}", Command((int)29), Command(1)).ToCharArray());
 
                         bwriter.Flush();
 
@@ -309,6 +313,7 @@ namespace Retail.Device
                 }
             }
             catch { throw; }
+            finally { DirectClose(); }
         }
 
         /// <summary>
@@ -421,17 +426,16 @@ namespace Retail.Device
                 // Add appends.
                 if (align == string.Format("{0}{1}", LocationCenter, LocationNormal))
                 {
-                    // The int overload writes four bytes, so this offset takes four bytes rather
-                    // than two.
-                    bwriter.Write(125);
+                    // The offset takes two bytes, low byte first.
+                    bwriter.Write((short)125);
                 }
                 else if (align == string.Format("{0}{1}", LocationRight, LocationNormal))
                 {
-                    bwriter.Write(255);
+                    bwriter.Write((short)255);
                 }
                 else
                 {
-                    bwriter.Write(0);
+                    bwriter.Write((short)0);
                 }
             }
             catch { throw; }
@@ -655,6 +659,7 @@ namespace Retail.Device
                 DirectClose();
             }
             catch { throw; }
+            finally { DirectClose(); }
         }
 
         public string Logo(int index)
@@ -686,6 +691,7 @@ namespace Retail.Device
                 DirectClose();
             }
             catch { throw; }
+            finally { DirectClose(); }
         }
 
 

@@ -131,15 +131,20 @@ namespace Retail.Device
         {
             try
             {
-                // Releases the claim before closing; errors are ignored so closing always
-                // finishes.
-                if (poscommon.Claimed)
+                // Releases the claim before closing; the close runs even when the release fails,
+                // and errors are ignored so closing always finishes.
+                try
                 {
-                    poscommon.Release();
+                    if (poscommon.Claimed)
+                    {
+                        poscommon.Release();
+                    }
                 }
-
-                if (ControlState.Closed != poscommon.State)
-                    poscommon.Close();
+                finally
+                {
+                    if (ControlState.Closed != poscommon.State)
+                        poscommon.Close();
+                }
             }
             catch { }
         }

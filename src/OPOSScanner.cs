@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.PointOfService;
 using Retail.Util;
@@ -101,8 +102,6 @@ namespace Retail.Device
             try
             {                
                 Clear();
-                // Re-enabled before the label is read, so the next scan can be delivered.
-                m_OPOSDevice.DataEventEnabled = true;
 
                 byte[] label = m_OPOSDevice.ScanDataLabel;
                 
@@ -114,14 +113,17 @@ namespace Retail.Device
                 }
 
                 ScanDataType = ConvertUtil.Instance.ToString(m_OPOSDevice.ScanDataType);
+                // Re-enabled once the label and its type are read, so the next scan can be
+                // delivered without replacing them.
+                m_OPOSDevice.DataEventEnabled = true;
                 ScanData = ScanData.Replace("\r", "");
                 ScanData = ScanData.Replace("\n", "");
                 ScanData = ScanData + Environment.NewLine;
 
-                // SendKeys treats +, ^, %, ~, braces and brackets as commands, so labels
-                // containing them are not typed as written. Errors are swallowed so the scanner
+                // SendKeys treats +, ^, %, ~, parentheses, braces and brackets as commands, so each
+                // is sent in braces to be typed as written. Errors are swallowed so the scanner
                 // keeps running.
-                SendKeys.Send(ScanData);
+                SendKeys.Send(Regex.Replace(ScanData, "[+^%~(){}\\[\\]]", "{$0}"));
             }
             catch 
             { }

@@ -67,12 +67,12 @@ namespace Retail.Device
 
         public string LocationCenter
         {
-            get { return string.Format("{0}cA", m_Command); }
+            get { return string.Format("{0}|cA", m_Command); }
         }
 
         public string LocationRight
         {
-            get { return string.Format("{0}rA", m_Command); }
+            get { return string.Format("{0}|rA", m_Command); }
         }
 
         public string Single
@@ -326,7 +326,7 @@ namespace Retail.Device
 
         /// <summary>
         /// Never throws; State is cleared first so a half-finished close still blocks further
-        /// printing.
+        /// printing, and the device is closed even when clearing its output fails.
         /// </summary>
         public void Close()
         {
@@ -334,10 +334,15 @@ namespace Retail.Device
             {
                 State = false;
 
-                ClearOutput();
-
-                if (m_OPOSDevice != null)
-                    OPOSDeviceClose(m_OPOSDevice);
+                try
+                {
+                    ClearOutput();
+                }
+                finally
+                {
+                    if (m_OPOSDevice != null)
+                        OPOSDeviceClose(m_OPOSDevice);
+                }
 
                 m_OPOSDevice = null;
             }

@@ -170,7 +170,8 @@ namespace Retail.Device
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (BinaryWriter binaryWriter = new BinaryWriter(memoryStream))
+                    // Latin-1 writes each char code 0 to 255 as that one byte.
+                    using (BinaryWriter binaryWriter = new BinaryWriter(memoryStream, Encoding.GetEncoding(28591)))
                     {
                         // Line
                         foreach (ThermalPrinterObject printerobject in m_PrinterObjectList)
@@ -199,32 +200,34 @@ namespace Retail.Device
                                     // numeric value.
                                     int align = printerobject.Align.ToString().ToUpper() == "CENTER" ? 1 : printerobject.Align.ToString().ToUpper() == "RIGHT" ? 2 : 0;
 
-                                    binaryWriter.Write(string.Format("{0}a{1}", m_Command, this.Command(align)));
+                                    binaryWriter.Write(string.Format("{0}a{1}", m_Command, this.Command(align)).ToCharArray());
                                     // Bar height comes straight from the object's Height. Module
                                     // width is fixed at 2.
-                                    binaryWriter.Write(string.Format("{0}h{1}", this.Command(29), this.Command(printerobject.Height)));
-                                    binaryWriter.Write(string.Format("{0}w{1}", this.Command(29), this.Command(2)));
-                                    binaryWriter.Write(string.Format("{0}H{1}", this.Command(29), this.Command(printWhere)));
+                                    binaryWriter.Write(string.Format("{0}h{1}", this.Command(29), this.Command(printerobject.Height)).ToCharArray());
+                                    binaryWriter.Write(string.Format("{0}w{1}", this.Command(29), this.Command(2)).ToCharArray());
+                                    binaryWriter.Write(string.Format("{0}H{1}", this.Command(29), this.Command(printWhere)).ToCharArray());
                                     // The length byte counts the "{B" prefix too. For example,
                                     // "12345" as type 73 is sent with length 7.
-                                    binaryWriter.Write(string.Format("{0}k{1}{2}{3}", this.Command(29), this.Command(printType), this.Command(barcodeData.Length), barcodeData));
+                                    binaryWriter.Write(string.Format("{0}k{1}{2}{3}", this.Command(29), this.Command(printType), this.Command(barcodeData.Length), barcodeData).ToCharArray());
                                     // ESC @ reinitializes the printer so barcode settings don't
                                     // carry into later lines. It also resets any text style set
                                     // earlier.
-                                    binaryWriter.Write(string.Format("{0}@", m_Command));
+                                    binaryWriter.Write(string.Format("{0}@", m_Command).ToCharArray());
                                     break;
                                 case ThermalPrinterObject.LineType.Image:
                                     // For images, NormalString holds the alignment sequence that
                                     // Add ended with LocationNormal.
                                     this.WriteImageAlign(binaryWriter, printerobject.NormalString);
                                     binaryWriter.Write(ImageCommand(printerobject.ImageString));
-                                    binaryWriter.Write(string.Format("{0}@", m_Command));
+                                    binaryWriter.Write(string.Format("{0}@", m_Command).ToCharArray());
                                     break;
                                 case ThermalPrinterObject.LineType.Logo:
-                                    // Logo lines write NormalString and then ImageString as
-                                    // stored, with no encoding step.
-                                    binaryWriter.Write(printerobject.NormalString);
-                                    binaryWriter.Write(printerobject.ImageString);
+                                    // Logo lines write NormalString and then ImageString with no
+                                    // encoding step. The LocationNormal that Add appended is sent
+                                    // after the logo, so the logo keeps the caller's alignment.
+                                    binaryWriter.Write(printerobject.NormalString.Remove(printerobject.NormalString.Length - LocationNormal.Length).ToCharArray());
+                                    binaryWriter.Write(printerobject.ImageString.ToCharArray());
+                                    binaryWriter.Write(LocationNormal.ToCharArray());
                                     break;
                                 default:
                                     break;
@@ -233,8 +236,8 @@ namespace Retail.Device
 
                         // Feeds 5 lines (ESC d 5) before the cut (GS V 1), so the last printed
                         // line clears the cutter.
-                        binaryWriter.Write(string.Format("{0}d{1}", m_Command, this.Command(5)));
-                        binaryWriter.Write(string.Format("{0}V{1}", this.Command(29), this.Command(1)));
+                        binaryWriter.Write(string.Format("{0}d{1}", m_Command, this.Command(5)).ToCharArray());
+                        binaryWriter.Write(string.Format("{0}V{1}", this.Command(29), this.Command(1)).ToCharArray());
                         binaryWriter.Flush();
 
                         DirectWrite(memoryStream.ToArray());
@@ -247,6 +250,10 @@ namespace Retail.Device
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                DirectClose();
             }
         }
 
@@ -377,15 +384,15 @@ namespace Retail.Device
                 // LocationRight, to which Add appends LocationNormal.
                 if (align == string.Format("{0}{1}", LocationCenter, LocationNormal))
                 {
-                    bwriter.Write(125);
+                    bwriter.Write((short)125);
                 }
                 else if (align == string.Format("{0}{1}", LocationRight, LocationNormal))
                 {
-                    bwriter.Write(255);
+                    bwriter.Write((short)255);
                 }
                 else
                 {
-                    bwriter.Write(0);
+                    bwriter.Write((short)0);
                 }
             }
             catch (Exception)
@@ -591,6 +598,10 @@ namespace Retail.Device
             {
                 throw;
             }
+            finally
+            {
+                DirectClose();
+            }
         }
 
         public string Logo(int index)
@@ -626,6 +637,10 @@ namespace Retail.Device
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                DirectClose();
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO.Ports;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -85,10 +86,16 @@ namespace Retail.Device
             try
             {
                 State = false;
-                // Clear throws once the port is already gone, which skips DirectClose; that error
-                // is swallowed here.
-                Clear();
-                DirectClose();
+                // Clear throws once the port is already gone; DirectClose still runs, and that
+                // error is swallowed here.
+                try
+                {
+                    Clear();
+                }
+                finally
+                {
+                    DirectClose();
+                }
             }
             catch { }
         }
@@ -128,8 +135,9 @@ namespace Retail.Device
             {
                 ScanData = ScanData.Replace("\r", "");
                 ScanData = ScanData.Replace("\n", "");
-                // CR and LF are removed first so each scan ends with exactly one Enter.
-                SendKeys.Send(ScanData);
+                // CR and LF are removed first so each scan ends with exactly one Enter. Characters
+                // that SendKeys treats as commands are sent in braces to be typed as written.
+                SendKeys.Send(Regex.Replace(ScanData, "[+^%~(){}\\[\\]]", "{$0}"));
                 SendKeys.Send("{Enter}");
             }
             catch

@@ -2,15 +2,28 @@
 // this project: only the members Retail.Device calls. What a real device would show goes to
 // standard output.
 using System;
+using System.Collections.Generic;
 using System.Text;
 
 namespace Microsoft.PointOfService
 {
     public class Scanner : PosCommon
     {
+        private readonly Queue<KeyValuePair<string, BarCodeSymbology>> m_Labels = new Queue<KeyValuePair<string, BarCodeSymbology>>();
+        private bool m_DataEventEnabled;
+        private int m_PendingEvents;
+
         public event EventHandler<DataEventArgs> DataEvent;
 
-        public bool DataEventEnabled { get; set; }
+        public bool DataEventEnabled
+        {
+            get { return m_DataEventEnabled; }
+            set
+            {
+                m_DataEventEnabled = value;
+                Deliver();
+            }
+        }
 
         public bool DecodeData { get; set; }
 
@@ -19,26 +32,51 @@ namespace Microsoft.PointOfService
         public BarCodeSymbology ScanDataType { get; private set; }
 
         /// <summary>
-        /// The physical side: a label held in front of the scanner. Each open instance reads it
-        /// only while it is enabled and its data events are enabled, which the event then turns
-        /// off.
+        /// The physical side: a label held in front of the scanner.
         /// </summary>
         public void PresentLabel(string label, BarCodeSymbology type)
         {
-            foreach (Scanner scanner in OpenInstances)
-                scanner.Read(label, type);
+            PresentLabels(type, label);
         }
 
-        private void Read(string label, BarCodeSymbology type)
+        /// <summary>
+        /// The physical side: labels scanned in quick succession, all read before the application
+        /// handles the first. Each open instance queues them while it is enabled.
+        /// </summary>
+        public void PresentLabels(BarCodeSymbology type, params string[] labels)
         {
-            if (false == DeviceEnabled || false == DataEventEnabled)
+            foreach (Scanner scanner in OpenInstances)
+            {
+                if (false == scanner.DeviceEnabled)
+                    continue;
+                foreach (string label in labels)
+                    scanner.m_Labels.Enqueue(new KeyValuePair<string, BarCodeSymbology>(label, type));
+                scanner.Deliver();
+            }
+        }
+
+        /// <summary>
+        /// While data events are enabled, the next queued label goes into ScanDataLabel and
+        /// ScanDataType at once and data events turn off. Its event is raised when no other event
+        /// is being handled.
+        /// </summary>
+        private void Deliver()
+        {
+            if (false == m_DataEventEnabled || 0 == m_Labels.Count)
                 return;
 
-            ScanDataLabel = Encoding.ASCII.GetBytes(label);
-            ScanDataType = type;
-            DataEventEnabled = false;
-            if (null != DataEvent)
-                DataEvent(this, new DataEventArgs());
+            KeyValuePair<string, BarCodeSymbology> next = m_Labels.Dequeue();
+            ScanDataLabel = Encoding.ASCII.GetBytes(next.Key);
+            ScanDataType = next.Value;
+            m_DataEventEnabled = false;
+            if (0 < m_PendingEvents++)
+                return;
+
+            for (; 0 < m_PendingEvents; m_PendingEvents--)
+            {
+                if (null != DataEvent)
+                    DataEvent(this, new DataEventArgs());
+            }
         }
     }
 }

@@ -19,15 +19,15 @@ namespace Retail.Device.Tests
                 printer.Open();
                 printer.SetEncoding("0");
                 printer.Add(new ThermalPrinterObject { NormalString = "Coffee 3,000" }, true);
-                printer.Add(new ThermalPrinterObject { Type = ThermalPrinterObject.LineType.Barcode, NormalString = "12345", BarcodeType = "Code128", Height = 60 }, true);
+                printer.Add(new ThermalPrinterObject { Type = ThermalPrinterObject.LineType.Barcode, NormalString = "12345", BarcodeType = "Code128", Height = 162 }, true);
+                printer.Add(new ThermalPrinterObject { Type = ThermalPrinterObject.LineType.Logo, NormalString = printer.LocationCenter, ImageString = printer.Logo(1) }, true);
                 printer.Print(2);
 
                 string sent = device.Received();
                 string receipt = sent.Substring(0, sent.Length / 2);
                 Assert.Equal(receipt + receipt, sent);
-                Assert.StartsWith("Coffee 3,000\n", receipt);
-                Assert.Contains("\x1dkI\x07{B12345", receipt);
-                Assert.EndsWith(Feed + "\x03" + Cut, receipt);
+                Assert.Equal("Coffee 3,000\n" + "\x1b" + "a\x00\x1dh\xa2\x1dw\x02\x1dH\x00\x1dkI\x07{B12345\x1b@"
+                    + "\x1b" + "a\x01\x1cp\x01\x00\x1b" + "a\x00" + Feed + Cut, receipt);
             }
         }
 
@@ -43,7 +43,7 @@ namespace Retail.Device.Tests
                 printer.SetEncoding("0");
                 printer.Add(new ThermalPrinterObject { NormalString = "Milk" }, true);
                 printer.Print(1);
-                Assert.Equal("Milk\n\x03" + Feed + "\x03" + Cut, device.Received());
+                Assert.Equal("Milk\n" + Feed + Cut, device.Received());
             }
         }
 

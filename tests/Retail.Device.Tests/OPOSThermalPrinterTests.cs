@@ -16,14 +16,15 @@ namespace Retail.Device.Tests
             using (var printer = new OPOSThermalPrinter("PosPrinter1"))
             {
                 printer.Open();
+                printer.Add(new ThermalPrinterObject { NormalString = printer.LocationCenter + "RECEIPT" }, true);
                 printer.Add(new ThermalPrinterObject { NormalString = "Coffee " }, false);
-                printer.Add(new ThermalPrinterObject { NormalString = "3,000" }, true);
+                printer.Add(new ThermalPrinterObject { NormalString = printer.LocationRight + "3,000" }, true);
                 printer.Add(new ThermalPrinterObject { Type = ThermalPrinterObject.LineType.Barcode, NormalString = "12345", BarcodeType = "Code128" }, true);
                 printer.Add(new ThermalPrinterObject { Type = ThermalPrinterObject.LineType.Logo, NormalString = printer.LocationCenter, ImageString = printer.Logo(1) }, true);
 
                 string paper = Simulated.Output(() => printer.Print(2));
 
-                string receipt = "Coffee 3,000\r\n[barcode Code128 12345]\n[DirectIO 100 0 ^[a\x01]\n[DirectIO 100 0 ^[|1B]\n" + Ending;
+                string receipt = "^[|cARECEIPT\r\nCoffee ^[|rA3,000\r\n[barcode Code128 12345]\n[DirectIO 100 0 ^[a\x01]\n[DirectIO 100 0 ^[|1B]\n" + Ending;
                 Assert.Equal(receipt + receipt, paper);
                 Assert.Equal("", Simulated.Output(() => printer.Print(1)));
             }
