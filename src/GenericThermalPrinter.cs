@@ -308,7 +308,6 @@ namespace Retail.Device
                         bwriter.Flush();
 
                         DirectWrite(mstream.ToArray());
-                        DirectClose();
                     }
                 }
             }
@@ -656,7 +655,6 @@ namespace Retail.Device
                 string cutcmd = string.Format("{0}V{1}", Command(29), Command(1));
                 DirectOpen();
                 DirectWrite(cutcmd);
-                DirectClose();
             }
             catch { throw; }
             finally { DirectClose(); }
@@ -688,7 +686,6 @@ namespace Retail.Device
                 string command_drawer = string.Format("{0}p{1}{2}{3}", m_Command, Command(0), Command(5), Command(10));
                 DirectOpen();
                 DirectWrite(command_drawer);
-                DirectClose();
             }
             catch { throw; }
             finally { DirectClose(); }

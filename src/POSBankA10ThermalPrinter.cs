@@ -241,9 +241,6 @@ namespace Retail.Device
                         binaryWriter.Flush();
 
                         DirectWrite(memoryStream.ToArray());
-
-                        // Closed after every copy, so Print(count) reconnects count times.
-                        DirectClose();
                     }
                 }
             }
@@ -253,6 +250,8 @@ namespace Retail.Device
             }
             finally
             {
+                // Closed after every copy, even a failed one, so Print(count) reconnects count
+                // times.
                 DirectClose();
             }
         }
@@ -592,7 +591,6 @@ namespace Retail.Device
 
                 DirectOpen();
                 DirectWrite(cutpaper);
-                DirectClose();
             }
             catch (Exception)
             {
@@ -632,7 +630,6 @@ namespace Retail.Device
 
                 DirectOpen();
                 DirectWrite(cashdrawer);
-                DirectClose();
             }
             catch (Exception)
             {
