@@ -269,19 +269,19 @@ namespace Retail.Device
                                     string data = obj.NormalString;
                                     if (code == 73)
                                     {
-                                        data = Command(123) + Command((int)66) + data;
+                                        data = Command(123) + Command(66) + data;
                                     }
 
                                     int position = obj.Position == ThermalPrinterObject.LinePosition.Above ? 1 : (obj.Position == ThermalPrinterObject.LinePosition.Below ? 2 : 0);
                                     int align = obj.Align.ToString().ToUpper() == "CENTER" ? 1 : (obj.Align.ToString().ToUpper() == "RIGHT" ? 2 : 0);
 
                                     bwriter.Write(string.Format("{0}a{1}", m_Command, Command(align)).ToCharArray());
-                                    bwriter.Write(string.Format("{0}h{1}", Command((int)29), Command((int)obj.Height)).ToCharArray());
-                                    bwriter.Write(string.Format("{0}w{1}", Command((int)29), Command(2)).ToCharArray());
-                                    bwriter.Write(string.Format("{0}H{1}", Command((int)29), Command(position)).ToCharArray());
+                                    bwriter.Write(string.Format("{0}h{1}", Command(29), Command(obj.Height)).ToCharArray());
+                                    bwriter.Write(string.Format("{0}w{1}", Command(29), Command(2)).ToCharArray());
+                                    bwriter.Write(string.Format("{0}H{1}", Command(29), Command(position)).ToCharArray());
                                     // The length byte is taken after the selector is added, so
                                     // "12345" is sent with length 7.
-                                    bwriter.Write(string.Format("{0}k{1}{2}{3}", Command((int)29), Command(code), Command(data.Length), data).ToCharArray());
+                                    bwriter.Write(string.Format("{0}k{1}{2}{3}", Command(29), Command(code), Command(data.Length), data).ToCharArray());
                                     // ESC @ resets the printer after each barcode so its alignment
                                     // and settings do not reach later lines.
                                     bwriter.Write(string.Format("{0}@", m_Command).ToCharArray());
@@ -303,7 +303,7 @@ namespace Retail.Device
                         // Feeds 5 lines before the GS V cut so the last printed line clears the
                         // cutter.
                         bwriter.Write(string.Format("{0}d{1}", m_Command, Command(5)).ToCharArray());
-                        bwriter.Write(string.Format("{0}V{1}", Command((int)29), Command(1)).ToCharArray());
+                        bwriter.Write(string.Format("{0}V{1}", Command(29), Command(1)).ToCharArray());
 
                         bwriter.Flush();
 
@@ -377,9 +377,7 @@ namespace Retail.Device
 
                     bwriter.Flush();
 
-                    byte[] result = mstream.ToArray();
-
-                    return result;
+                    return mstream.ToArray();
                 }
             }
             catch { throw; }
@@ -457,16 +455,16 @@ namespace Retail.Device
                             int code = obj.BarcodeType == "Code93" ? 72 : 73;
                             if (code == 73)
                             {
-                                obj.NormalString = Command(123) + Command((int)66) + obj.NormalString;
+                                obj.NormalString = Command(123) + Command(66) + obj.NormalString;
                             }
 
                             int position = obj.Position == ThermalPrinterObject.LinePosition.Above ? 1 : (obj.Position == ThermalPrinterObject.LinePosition.Below ? 2 : 0);
                             int align = obj.Align.ToString().ToUpper() == "CENTER" ? 1 : (obj.Align.ToString().ToUpper() == "RIGHT" ? 2 : 0);
                             outputstring += string.Format("{0}a{1}", m_Command, Command(align));
-                            outputstring += string.Format("{0}h{1}", Command((int)29), Command((int)obj.Height));
-                            outputstring += string.Format("{0}w{1}", Command((int)29), Command(2));
-                            outputstring += string.Format("{0}H{1}", Command((int)29), Command(position));
-                            outputstring += string.Format("{0}k{1}{2}{3}", Command((int)29), Command(code), Command(obj.NormalString.Length), obj.NormalString);
+                            outputstring += string.Format("{0}h{1}", Command(29), Command(obj.Height));
+                            outputstring += string.Format("{0}w{1}", Command(29), Command(2));
+                            outputstring += string.Format("{0}H{1}", Command(29), Command(position));
+                            outputstring += string.Format("{0}k{1}{2}{3}", Command(29), Command(code), Command(obj.NormalString.Length), obj.NormalString);
                             outputstring += string.Format("{0}@", m_Command);
                             break;
                         case ThermalPrinterObject.LineType.Image:
@@ -480,7 +478,7 @@ namespace Retail.Device
                     }
                 }
                 outputstring += string.Format("{0}d{1}", m_Command, Command(5));
-                outputstring += string.Format("{0}V{1}", Command((int)29), Command(1));
+                outputstring += string.Format("{0}V{1}", Command(29), Command(1));
 
                 DirectWrite(outputstring);
             }

@@ -133,9 +133,7 @@ namespace Retail.Device
         {
             try
             {
-                char c = (char)code;
-
-                return c.ToString();
+                return ((char)code).ToString();
             }
             catch (Exception)
             {

@@ -62,7 +62,7 @@ namespace Retail.Device
                 {
                     // Waits briefly so the rest of the scan can arrive before it is read, which
                     // lowers the chance of a split label.
-                    Thread.Sleep(100 * 1);
+                    Thread.Sleep(100);
                 }
                 catch { }
 
