@@ -275,11 +275,11 @@ namespace Retail.Device
                 pd.PrinterSettings.PrinterName = m_DeviceName;
                 pd.DocumentName = "POPs Retail Print";
 
-                pd.PrintPage += (Object, Event) =>
+                pd.PrintPage += (sender, e) =>
                     {
                         // The image is stretched to fill the printable area, so its aspect ratio
                         // is not kept.
-                        Event.Graphics.DrawImage(image, Event.Graphics.VisibleClipBounds);
+                        e.Graphics.DrawImage(image, e.Graphics.VisibleClipBounds);
                     };
 
                 pd.Print();

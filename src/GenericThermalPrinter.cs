@@ -325,7 +325,7 @@ namespace Retail.Device
             {
                 int w;
                 int h;
-                BitArray img1 = GetBitmapData(path, out w, out h);
+                BitArray bits = GetBitmapData(path, out w, out h);
 
                 // Only the two low bytes of the width are sent, so widths above 65535 are cut off.
                 byte[] wbyte = BitConverter.GetBytes(w);
@@ -358,8 +358,8 @@ namespace Retail.Device
                                     // 24 this equals j + 8k + b, the pixel row for this bit.
                                     int y = (((j / 8) + k) * 8 + b) * w + i;
                                     bool v = false;
-                                    if (y < img1.Length)
-                                        v = img1.Get(y);
+                                    if (y < bits.Length)
+                                        v = bits.Get(y);
 
                                     // The top pixel of each 8-dot group goes in the highest bit.
                                     slice |= (byte)((v ? 1 : 0) << (7 - b));

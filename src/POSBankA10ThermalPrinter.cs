@@ -267,7 +267,7 @@ namespace Retail.Device
                 BitArray bits = GetBitmapData(path, out width, out height);
 
                 // Only the low two bytes are sent, so width must stay below 65536.
-                byte[] limitWidth = BitConverter.GetBytes(width);
+                byte[] widthBytes = BitConverter.GetBytes(width);
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
@@ -287,8 +287,8 @@ namespace Retail.Device
                             // Each band sends width columns of 3 bytes. A 200-pixel-wide image
                             // gives 600 data bytes per band.
                             binaryWriter.Write((byte)33);     // 24-dot double-density
-                            binaryWriter.Write(limitWidth[0]);    // width low byte
-                            binaryWriter.Write(limitWidth[1]);    // width high byte
+                            binaryWriter.Write(widthBytes[0]);    // width low byte
+                            binaryWriter.Write(widthBytes[1]);    // width high byte
 
                             for (int x = 0; x < width; ++x)
                             {
