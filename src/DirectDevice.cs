@@ -218,7 +218,7 @@ namespace Retail.Device
         public static bool SendBytesToPrinter(string szPrinterName, IntPtr pBytes, Int32 dwCount)
         {
             Int32 dwError = 0, dwWritten = 0;
-            IntPtr hPrinter = new IntPtr(0);
+            IntPtr hPrinter = IntPtr.Zero;
             DOCINFOA di = new DOCINFOA();
             bool bSuccess = false;
 

@@ -239,7 +239,7 @@ namespace Retail.Device
                             // An empty image path is skipped instead of sent to PrintBitmap.
                             if (!obj.ImageString.Equals(""))
                             {
-                                m_OPOSDevice.PrintBitmap(PrinterStation.Receipt, obj.ImageString, -11, (int)obj.Align);
+                                m_OPOSDevice.PrintBitmap(PrinterStation.Receipt, obj.ImageString, PosPrinter.PrinterBitmapAsIs, (int)obj.Align);
                             }
 
                             break;
@@ -269,7 +269,7 @@ namespace Retail.Device
             try
             {
                 using (Bitmap bitmap = new Bitmap(image))
-                    m_OPOSDevice.PrintMemoryBitmap(PrinterStation.Receipt, bitmap, -11, -2);
+                    m_OPOSDevice.PrintMemoryBitmap(PrinterStation.Receipt, bitmap, PosPrinter.PrinterBitmapAsIs, PosPrinter.PrinterBitmapCenter);
                 m_OPOSDevice.PrintNormal(PrinterStation.Receipt, "\r\n\r\n\r\n\r\n\r\n");
                 CutPaper();
             }
@@ -498,7 +498,7 @@ namespace Retail.Device
             try
             {
                 CheckState();
-                m_OPOSDevice.SetBitmap(index, PrinterStation.Receipt, imagepath, -11, -2);
+                m_OPOSDevice.SetBitmap(index, PrinterStation.Receipt, imagepath, PosPrinter.PrinterBitmapAsIs, PosPrinter.PrinterBitmapCenter);
             }
             catch { throw; }
         }

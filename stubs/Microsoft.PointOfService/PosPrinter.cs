@@ -16,6 +16,13 @@ namespace Microsoft.PointOfService
     /// </summary>
     public class PosPrinter : PosCommon
     {
+        /// <summary>
+        /// Bitmap width: one bitmap pixel per printer dot.
+        /// </summary>
+        public const int PrinterBitmapAsIs = -11;
+
+        public const int PrinterBitmapCenter = -2;
+
         private readonly Dictionary<int, string> m_Bitmaps = new Dictionary<int, string>();
         private StringBuilder m_Transaction;
 
